@@ -548,9 +548,7 @@ namespace IXROVAN
                 return false;
             }
 
-            // This reads the map before ID through the controller's current user rather than this
-            // instance. The two agree only when this User is the one the controller holds.
-            MapInfo LastMap = UserController.Instance.GetUser().GetMapFromID(ID - 1);
+            MapInfo LastMap = GetMapFromID(ID - 1);
 
             if (LastMap != null && LastMap.TimesCompleted > 0)
             {
