@@ -122,7 +122,10 @@ namespace IXROVAN {
 			}
 		}
 
-		public void Save() {
+		/// <summary>
+		/// Returns false, and logs why, when the file could not be written.
+		/// </summary>
+		public bool Save() {
 			Dictionary<string, object> data = new Dictionary<string, object>();
 			List<JSONNode> UserData = new List<JSONNode>();
 			for (int i = 0; i < _users.Count; i++) {
@@ -131,8 +134,12 @@ namespace IXROVAN {
 			data["userdata"] = UserData;
 			try {
 				File.WriteAllText(SaveFilePath, Utilities.ConvertToJsonString(data, false));
+				return true;
 			}
-			catch { Debug.LogWarning("Device out of space"); }
+			catch (System.Exception e) {
+				Debug.LogWarning("Save failed: " + e.Message);
+				return false;
+			}
 		}
 	}
 }
