@@ -641,7 +641,7 @@ namespace IXROVAN
             float Exponent = 1.35f;
             // Level is floor((xp/1500)^(1/1.35)) + 1. For example, 0 XP gives level 1, 1500 XP
             // gives level 2, and 3000 XP gives 2^0.74 ≈ 1.67, which is also level 2.
-            return Mathf.FloorToInt(Mathf.Pow((float)totalxp / Diffculty, 1 / Exponent)) + 1;
+            return Mathf.FloorToInt(Mathf.Pow(totalxp / Diffculty, 1 / Exponent)) + 1;
         }
 
         public int GetXPForLevel(int lvl)
@@ -654,7 +654,7 @@ namespace IXROVAN
             float Exponent = 1.35f;            
             // This is the inverse of GetLevelFromXP. It gives the total XP at which level lvl+1
             // begins: lvl 1 gives 1500 and lvl 2 gives about 3825.
-            return Mathf.CeilToInt(Mathf.Pow((float)lvl, Exponent) * Diffculty);
+            return Mathf.CeilToInt(Mathf.Pow(lvl, Exponent) * Diffculty);
         }
 
         public float GetLevelPercent(int currentXP)
@@ -662,12 +662,12 @@ namespace IXROVAN
             int currentLvl = GetLevelFromXP(currentXP);
             // This is the XP at the start of the current level. Level 1 uses GetXPForLevel(0),
             // which is 0.
-            float someXP = (float)GetXPForLevel(currentLvl - 1);
-            float nextLvlXP = (float)GetXPForLevel(currentLvl) - someXP;
+            float someXP = GetXPForLevel(currentLvl - 1);
+            float nextLvlXP = GetXPForLevel(currentLvl) - someXP;
 
             // Progress through the current level, clamped to 0..1. For example, 2000 XP is level
             // 2, spanning 1500 to about 3825, so this gives about 0.22.
-            return Mathf.Clamp(((float)currentXP - someXP) / nextLvlXP , 0 , 1);
+            return Mathf.Clamp((currentXP - someXP) / nextLvlXP , 0 , 1);
         }
 
         #region SAVING
@@ -680,8 +680,8 @@ namespace IXROVAN
 
             // Every dictionary below is rebuilt from scratch, so entries not in the save are
             // dropped. A missing array leaves the dictionary empty.
-            _name = (string)jsonObject["_name"];
-            _xp = (int)jsonObject["_xp"].AsInt;
+            _name = jsonObject["_name"];
+            _xp = jsonObject["_xp"].AsInt;
 
             inventory = new Dictionary<string, int>();
             JSONArray keys = jsonObject["inventoryKeys"].AsArray;
@@ -693,7 +693,7 @@ namespace IXROVAN
                 {
                     // Keys and values are paired by index. A values array shorter than the keys
                     // yields default values, and a duplicate key throws.
-                    inventory.Add((string)keys[i], (int)values[i].AsInt);
+                    inventory.Add(keys[i], values[i].AsInt);
                 }
             }           
 
@@ -705,7 +705,7 @@ namespace IXROVAN
             {
                 for (int i = 0; i < scores_keys.Count; i++)
                 {
-                    scores.Add((string)scores_keys[i], (int)scores_values[i].AsInt);
+                    scores.Add(scores_keys[i], scores_values[i].AsInt);
                 }
             }
 
@@ -718,7 +718,7 @@ namespace IXROVAN
             {
                 for (int i = 0; i < timers_keys.Count; i++)
                 {
-                    timers.Add((string)timers_keys[i], (double)timers_values[i].AsDouble);
+                    timers.Add(timers_keys[i], timers_values[i].AsDouble);
 
                 }
             }
@@ -731,7 +731,7 @@ namespace IXROVAN
             {
                 for (int i = 0; i < notifications_keys.Count; i++)
                 {
-                    notifications.Add((string)notifications_keys[i], (string)notifications_values[i]);
+                    notifications.Add(notifications_keys[i], notifications_values[i]);
                 }
             }
 
@@ -744,7 +744,7 @@ namespace IXROVAN
             {
                 for (int i = 0; i < equip_keys.Count; i++)
                 {
-                    inventory_equiped.Add((string)equip_keys[i], (string)equip_values[i]);
+                    inventory_equiped.Add(equip_keys[i], equip_values[i]);
                 }
             }
 
