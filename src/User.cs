@@ -301,8 +301,8 @@ namespace IXROVAN
             {
                 return -666;
             }
-            double ellapsed = TimeController.Instance.NowSec() - val;
-            return TotalTime - ellapsed;
+            double elapsed = TimeController.Instance.NowSec() - val;
+            return TotalTime - elapsed;
         }
 
         public bool TimerExists(string name)
@@ -637,11 +637,11 @@ namespace IXROVAN
         }
         public int GetLevelFromXP(int totalxp)
         {
-            float Diffculty = 1500;
+            float Difficulty = 1500;
             float Exponent = 1.35f;
             // Level is floor((xp/1500)^(1/1.35)) + 1. For example, 0 XP gives level 1, 1500 XP
             // gives level 2, and 3000 XP gives 2^0.74 ≈ 1.67, which is also level 2.
-            return Mathf.FloorToInt(Mathf.Pow(totalxp / Diffculty, 1 / Exponent)) + 1;
+            return Mathf.FloorToInt(Mathf.Pow(totalxp / Difficulty, 1 / Exponent)) + 1;
         }
 
         public int GetXPForLevel(int lvl)
@@ -650,11 +650,11 @@ namespace IXROVAN
             {
                 return 0;
             }
-            float Diffculty = 1500;
+            float Difficulty = 1500;
             float Exponent = 1.35f;            
             // This is the inverse of GetLevelFromXP. It gives the total XP at which level lvl+1
             // begins: lvl 1 gives 1500 and lvl 2 gives about 3825.
-            return Mathf.CeilToInt(Mathf.Pow(lvl, Exponent) * Diffculty);
+            return Mathf.CeilToInt(Mathf.Pow(lvl, Exponent) * Difficulty);
         }
 
         public float GetLevelPercent(int currentXP)
@@ -662,12 +662,12 @@ namespace IXROVAN
             int currentLvl = GetLevelFromXP(currentXP);
             // This is the XP at the start of the current level. Level 1 uses GetXPForLevel(0),
             // which is 0.
-            float someXP = GetXPForLevel(currentLvl - 1);
-            float nextLvlXP = GetXPForLevel(currentLvl) - someXP;
+            float currentLvlXP = GetXPForLevel(currentLvl - 1);
+            float nextLvlXP = GetXPForLevel(currentLvl) - currentLvlXP;
 
             // Progress through the current level, clamped to 0..1. For example, 2000 XP is level
             // 2, spanning 1500 to about 3825, so this gives about 0.22.
-            return Mathf.Clamp((currentXP - someXP) / nextLvlXP , 0 , 1);
+            return Mathf.Clamp((currentXP - currentLvlXP) / nextLvlXP , 0 , 1);
         }
 
         #region SAVING
