@@ -274,9 +274,7 @@ namespace IXROVAN
         {
             // If the timer was never started, the start date is -666, and the elapsed time becomes
             // now + 666 rather than an error.
-            double val = GetTimerStartDate(type);
-           
-            return TimeController.Instance.NowSec() - val;
+            return TimeController.Instance.NowSec() - GetTimerStartDate(type);
         }
 
         public double GetTimerTimeRemaining(string type = "dailygift")
@@ -322,8 +320,7 @@ namespace IXROVAN
 
         public void SetTimerStartDate(string type = "dailygift")
         {
-            double newvalue = TimeController.Instance.NowSec();
-            SetTimerStartDate(newvalue, type);
+            SetTimerStartDate(TimeController.Instance.NowSec(), type);
         }
 
         public void SetTimerStartDate(double newvalue, string type = "dailygift")
